@@ -1,0 +1,6 @@
+namespace WebSensorParser.Verifiers
+{
+    internal class SensQuantity
+    {
+    }
+}

@@ -1,5 +1,3 @@
-using Common.NetStandard;
-
 namespace WebSensorParser.Verifiers
 {
     public class P85xxVerifier : EthSensVerifier

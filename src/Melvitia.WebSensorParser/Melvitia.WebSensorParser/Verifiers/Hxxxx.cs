@@ -1,5 +1,5 @@
 using System;
-using Melvitia.Utils.ConvertUtils;
+using Comet.Utils.ConvertUtils;
 using System.Xml;
 
 namespace WebSensorParser.Verifiers

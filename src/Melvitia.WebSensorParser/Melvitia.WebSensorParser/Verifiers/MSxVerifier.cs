@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using Melvitia.Utils.ConvertUtils;
+using Comet.Utils.ConvertUtils;
 
 namespace WebSensorParser.Verifiers
 {

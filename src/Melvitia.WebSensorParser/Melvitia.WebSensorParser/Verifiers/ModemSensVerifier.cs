@@ -1,4 +1,4 @@
-using Melvitia.Utils.ConvertUtils;
+using Comet.Utils.ConvertUtils;
 
 namespace WebSensorParser.Verifiers
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Xml;
-using Melvitia.Utils.ConvertUtils;
+using Comet.Utils.ConvertUtils;
 
 namespace WebSensorParser.Verifiers
 {

@@ -150,6 +150,8 @@ namespace WebSensorParserNetStd.Converters
 					return WebSensorParser.Verifiers.P85xxParser.Parse(methodNode);
 				case SoapMethodEnum.P8xxx:
 					return WebSensorParser.Verifiers.P8xxxParser.Parse(methodNode);
+				case SoapMethodEnum.ModemSens:
+					return WebSensorParser.Verifiers.ModemSensParser.Parse(methodNode);
 				case SoapMethodEnum.MSx:
 					return WebSensorParser.Verifiers.MSxParser.Parse(methodNode);
 				case SoapMethodEnum.P2520:

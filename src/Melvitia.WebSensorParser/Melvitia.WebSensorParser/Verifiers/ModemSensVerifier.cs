@@ -1,7 +1,55 @@
+using System;
+using System.Xml;
 using Comet.Utils.ConvertUtils;
 
 namespace WebSensorParser.Verifiers
 {
+	public static class ModemSensParser
+	{
+		public static ModemSensVerifier Parse(XmlNode methodNode)
+		{
+			try
+			{
+				ModemSensVerifier verifier = new ModemSensVerifier();
+				verifier.CheckAll(
+					ParserBase.GetChildNodeByName(methodNode, "sn").InnerText,
+					ParserBase.GetChildNodeByName(methodNode, "device").InnerText,
+					ParserBase.GetChildNodeByName(methodNode, "address").InnerText,
+					ParserBase.GetChildNodeByName(methodNode, "temp").InnerText,
+					ParserBase.GetChildNodeByName(methodNode, "relHum").InnerText,
+					ParserBase.GetChildNodeByName(methodNode, "compQuant").InnerText,
+					ParserBase.GetChildNodeByName(methodNode, "pressure").InnerText,
+					ParserBase.GetChildNodeByName(methodNode, "re1").InnerText,
+					ParserBase.GetChildNodeByName(methodNode, "re2").InnerText,
+					ParserBase.GetChildNodeByName(methodNode, "in1").InnerText,
+					ParserBase.GetChildNodeByName(methodNode, "in2").InnerText,
+					ParserBase.GetChildNodeByName(methodNode, "in3").InnerText,
+					ParserBase.GetChildNodeByName(methodNode, "compType").InnerText,
+					ParserBase.GetChildNodeByName(methodNode, "tempU").InnerText,
+					ParserBase.GetChildNodeByName(methodNode, "pressureU").InnerText,
+					ParserBase.GetChildNodeByName(methodNode, "timer").InnerText);
+
+				SensTypeResolver sensType = new SensTypeResolver();
+				sensType.Code2 = (ushort)verifier.Device;
+				if (sensType.Family != SensFamilyEnum.sfT)
+					throw new ParseException(string.Format("Txxxx or Hxxxx device expected but kind is ({0})", sensType.Kind));
+
+				verifier.VerifyParsAccordingToSensType(sensType.HasRelays, sensType.HasInputs, sensType.HasOutQuan(QuanKindEnum.qkTemper),
+					sensType.HasOutQuan(QuanKindEnum.qkRelHum), sensType.HasOutQuan(QuanKindEnum.qkAtmPre));
+
+				return verifier;
+			}
+			catch (ParseException)
+			{
+				throw;
+			}
+			catch (Exception ex)
+			{
+				throw new ParseException("Failed to parse: " + ex.Message, ex);
+			}
+		}
+	}
+
 	public class ModemSensVerifier : SensVerifier
 	{
 		// members:
@@ -51,7 +99,7 @@ namespace WebSensorParser.Verifiers
 			}
 		}
 
-		protected void CheckAll(string sn, string device, string address,
+		public void CheckAll(string sn, string device, string address,
 				string temp, string relHum, string compQuant, string pressure,
 				string re1, string re2, string in1, string in2, string in3,
 				string compType, string tempU, string pressureU, string timer)
@@ -94,7 +142,7 @@ namespace WebSensorParser.Verifiers
 			PressureU = CheckPressureU(pressureU);
 		}
 
-		protected void VerifyParsAccordingToSensType(bool AIsHxxxx, bool AHasBinInputs, bool AHasT, bool AHasCV, bool AHasP)
+		public void VerifyParsAccordingToSensType(bool AIsHxxxx, bool AHasBinInputs, bool AHasT, bool AHasCV, bool AHasP)
 		{
 			if (PassKey == 99999999)
 			{

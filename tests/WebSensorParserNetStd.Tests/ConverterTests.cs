@@ -131,7 +131,8 @@ namespace WebSensorParserNetStd.Tests
 			string body = X("dscr=Store ßC|sn=21961005|type=6|time=10.12.2026 14:30:00|out=0|timer=600|self=1|acc=0|mem=42");
 			for (int i = 1; i <= 16; i++)
 			{
-				string chan = i == 1 ? "f=0000803F|c=1;1;11;0;0|a=1" : i == 16 ? "f=00000000|c=0;0;255;0;0|a=0" : "f=00009041|c=1;1;3;1;0|a=0";
+				string chan = i == 1 ? "f=0000803F|c=1;1;11;0;0|a=1" : i == 16 ? "f=00000000|c=0;0;255;0;0|a=0"
+					: i == 3 ? "f=07000080|c=1;1;14;0;0|a=0" : "f=00009041|c=1;1;3;1;0|a=0";
 				body += $"<c{i}>" + X($"n=Ch{i} ßC|v=x|u=ßC|b={(i == 2 ? 1 : 0)}|i=off;on|" + chan) + $"</c{i}>";
 			}
 
@@ -139,6 +140,7 @@ namespace WebSensorParserNetStd.Tests
 			Assert.Equal(("Store °C", 6, 42, 1, 2), (v.Name, v.Device, v.Mem, (int)v.Alarms1, (int)v.Alarms2));
 			Assert.Equal((true, true, "on"), (v.VerifiedChans[1].IsBinary, v.VerifiedChans[1].State, v.VerifiedChans[1].BinDesc1));
 			Assert.Equal((18.0f, true, "°C", (byte)1), (v.VerifiedChans[2].Value, v.VerifiedChans[2].IsValueCorrect, v.VerifiedChans[2].Unit, v.VerifiedChans[2].DecimalPlaces));
+			Assert.Equal((false, (byte)7), (v.VerifiedChans[3].IsValueCorrect, v.VerifiedChans[3].ValueError));
 			Assert.False(v.VerifiedChans[16].RecordActive);
 		}
 

@@ -431,6 +431,11 @@ namespace WebSensorParser.Verifiers
 					{
 						value = parsedBytes[0] + (256 * (parsedBytes[1] + 256 * (parsedBytes[2] + 256 * parsedBytes[3])));
 					}
+					else
+					{
+						isValueCorrect = false;
+						errorCode = parsedBytes[0] != 0 ? parsedBytes[0] : (byte)255;
+					}
 				}
 				else
 				{

@@ -124,9 +124,9 @@ namespace WebSensorParser.Verifiers
 
     protected virtual void CheckAlarm(string input, int chNum, bool isBinary, out bool alarmLo, out bool alarmHi)
     {
-      string tmpAlrm2 = ParseHelper.String(input, string.Format("channel[{0}].alarm", chNum), inputLenMin: 2, inputLenMax: 2, regex: "^(no|hi|lo)$");
-      alarmLo = tmpAlrm2 == "lo";
-      alarmHi = tmpAlrm2 == "hi";
+      string alarm = ParseHelper.String(input, string.Format("channel[{0}].alarm", chNum), inputLenMin: 2, inputLenMax: 2, regex: "^(no|hi|lo)$");
+      alarmLo = alarm == "lo";
+      alarmHi = alarm == "hi";
     }
 
     protected virtual void CheckSNRange()

@@ -190,11 +190,11 @@ namespace WebSensorParser.Verifiers
 
 					// value
 					ParseValue(soapChan.F, $"channel[{i}].{nameof(soapChan.F)}", verifChan.ModClass, chSuplyInfo.chSuplyInfoFilter,
-						out float tmpf, out bool tmpb, out bool tmpBB, out byte tmpb2);
-					verifChan.Value = tmpf;
-					verifChan.State = tmpb;
-					verifChan.IsValueCorrect = tmpBB;
-					verifChan.ValueError = tmpb2;
+						out float value, out bool state, out bool isValueCorrect, out byte valueError);
+					verifChan.Value = value;
+					verifChan.State = state;
+					verifChan.IsValueCorrect = isValueCorrect;
+					verifChan.ValueError = valueError;
 				}
 			}
 		}

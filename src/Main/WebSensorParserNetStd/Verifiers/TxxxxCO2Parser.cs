@@ -9,8 +9,8 @@ namespace WebSensorParser.Verifiers
         {
             try
             {
-                var responce = new TxxxxCO2Verifier();
-                responce.CheckAll(
+                var verifier = new TxxxxCO2Verifier();
+                verifier.CheckAll(
                     passKey: ParserBase.GetChildNodeByName(methodNode, "passKey").InnerText,
                     device: ParserBase.GetChildNodeByName(methodNode, "device").InnerText,
                     alarms: ParserBase.GetChildNodeByName(methodNode, "alarms").InnerText,
@@ -25,11 +25,11 @@ namespace WebSensorParser.Verifiers
                     lev2: ParserBase.GetChildNodeByName(methodNode, "lev2").InnerText,
                     lev3: ParserBase.GetChildNodeByName(methodNode, "lev3").InnerText);
 
-                var diag = new TxxxxCO2Diag((ushort)responce.Device);
+                var diag = new TxxxxCO2Diag((ushort)verifier.Device);
                 diag.CheckDeviceIsSupported();
-                responce.VerifyUnitQuantCodes(diag);
+                verifier.VerifyUnitQuantCodes(diag);
 
-                return responce;
+                return verifier;
             }
             catch (ParseException)
             {
@@ -45,8 +45,8 @@ namespace WebSensorParser.Verifiers
         {
             try
             {
-                var responce = new TxxxxCO2Verifier();
-                responce.CheckAllV2(
+                var verifier = new TxxxxCO2Verifier();
+                verifier.CheckAllV2(
                     passKey: ParserBase.GetChildNodeByName(methodNode, "passKey").InnerText,
                     device: ParserBase.GetChildNodeByName(methodNode, "device").InnerText,
                     alarms1: ParserBase.GetChildNodeByName(methodNode, "alarms1").InnerText,
@@ -62,11 +62,11 @@ namespace WebSensorParser.Verifiers
                     lev2: ParserBase.GetChildNodeByName(methodNode, "lev2").InnerText,
                     lev3: ParserBase.GetChildNodeByName(methodNode, "lev3").InnerText);
 
-                var diag = new TxxxxCO2Diag((ushort)responce.Device);
+                var diag = new TxxxxCO2Diag((ushort)verifier.Device);
                 diag.CheckDeviceIsSupported();
-                responce.VerifyUnitQuantCodes(diag);
+                verifier.VerifyUnitQuantCodes(diag);
 
-                return responce;
+                return verifier;
             }
             catch (ParseException)
             {

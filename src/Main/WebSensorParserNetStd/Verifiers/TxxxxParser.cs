@@ -9,8 +9,8 @@ namespace WebSensorParser.Verifiers
         {
             try
             {
-                var responce = new TxxxxVerifier();
-                responce.CheckAll(
+                var verifier = new TxxxxVerifier();
+                verifier.CheckAll(
                     passKey: ParserBase.GetChildNodeByName(methodNode, "passKey").InnerText,
                     device: ParserBase.GetChildNodeByName(methodNode, "device").InnerText,
                     alarms: ParserBase.GetChildNodeByName(methodNode, "alarms").InnerText,
@@ -23,11 +23,11 @@ namespace WebSensorParser.Verifiers
                     compQuant: ParserBase.GetChildNodeByName(methodNode, "compQuant").InnerText,
                     pressure: ParserBase.GetChildNodeByName(methodNode, "pressure").InnerText);
 
-                var diag = new TxxxxDiag((ushort)responce.Device);
+                var diag = new TxxxxDiag((ushort)verifier.Device);
                 diag.CheckDeviceIsSupported();
-                responce.VerifyUnitQuantCodes(diag);
+                verifier.VerifyUnitQuantCodes(diag);
 
-                return responce;
+                return verifier;
             }
             catch (ParseException)
             {

@@ -18,7 +18,7 @@ namespace WebSensorParser.Verifiers
 
     private void CheckChanNum(int chNum)
     {
-      if (chNum < 1 || chNum > LastChNum)
+      if (chNum < FIRSTS_CH_NUM || chNum > LastChNum)
         throw new ParseException(string.Format("{0}: Channel number out of range: {1}",
           "MSxVerifier", chNum));
     }

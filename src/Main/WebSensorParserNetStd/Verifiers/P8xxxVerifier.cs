@@ -86,8 +86,8 @@ namespace WebSensorParser.Verifiers
 
                         // Alarms
                         var alarm = ParseHelper.String(soapChan.A, string.Format("channel[{0}].alarm", soapChan.ChNum), 2, 2, @"^(no|hi|lo)$");
-                        AlarmsLo = Comet.Utils.ConvertUtils.Numerics.SetBit(AlarmsLo, soapChan.ChNum - 1, alarm == "lo");
-                        AlarmsHi = Comet.Utils.ConvertUtils.Numerics.SetBit(AlarmsHi, soapChan.ChNum - 1, alarm == "hi");
+                        AlarmsLo = Comet.Utils.ConvertUtils.Numerics.SetBit(AlarmsLo, soapChan.ChNum - FIRSTS_CH_NUM, alarm == "lo");
+                        AlarmsHi = Comet.Utils.ConvertUtils.Numerics.SetBit(AlarmsHi, soapChan.ChNum - FIRSTS_CH_NUM, alarm == "hi");
                     }
                 }
             }

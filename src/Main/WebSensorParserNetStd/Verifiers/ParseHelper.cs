@@ -40,14 +40,14 @@ namespace WebSensorParser.Verifiers
 
       if (res == 0)
       {
-        if (!(valByteArr[3] == 0x7F && valByteArr[2] == 0x80 || valByteArr[3] == 0xFF && valByteArr[2] == 0x80) && Math.Abs(tmpSingle) < 1000000000)
+        if (!(valByteArr[3] == 0x7F && valByteArr[2] == 0x80 || valByteArr[3] == 0xFF && valByteArr[2] == 0x80) && Math.Abs(tmpSingle) < MS_VAL_ERR_BASE_POSITIVE)
         {
           value = tmpSingle;
           return value;
         }
       }
 
-      if (res == 0 && Math.Abs(tmpSingle) >= 1000000000)
+      if (res == 0 && Math.Abs(tmpSingle) >= MS_VAL_ERR_BASE_POSITIVE)
       {
         valByteArr[0] = 255;
       }
@@ -71,14 +71,14 @@ namespace WebSensorParser.Verifiers
 
       if (res == 0)
       {
-        if (!(valByteArr[3] == 0x7F && valByteArr[2] == 0x80 || valByteArr[3] == 0xFF && valByteArr[2] == 0x80) && Math.Abs(tmpSingle) < 1000000000)
+        if (!(valByteArr[3] == 0x7F && valByteArr[2] == 0x80 || valByteArr[3] == 0xFF && valByteArr[2] == 0x80) && Math.Abs(tmpSingle) < MS_VAL_ERR_BASE_POSITIVE)
         {
           value = tmpSingle;
           return true;
         }
       }
 
-      if (res == 0 && Math.Abs(tmpSingle) >= 1000000000)
+      if (res == 0 && Math.Abs(tmpSingle) >= MS_VAL_ERR_BASE_POSITIVE)
       {
         valByteArr[0] = 255;
       }

@@ -207,7 +207,7 @@ namespace WebSensorParser.Verifiers
 			}
 
 			(bool recordActive, bool showInGraph, byte modClassByte, byte decimalPlaces, byte chSuplyInfoFilter) res =
-				(false, false, (byte)0, (byte)0, (byte)0);
+				(false, false, 0, 0, 0);
 
 			const string DELIMITER = ";";
 			const int SEGMENT_MAX_LEN = 3;

@@ -35,15 +35,13 @@ namespace WebSensorParser.Verifiers
 
     public static double MsxBytesToFlatErrorAsNegativeGiga(byte[] valByteArr)
     {
-      double value;
       int res = DelphiDHStringsByteToFloat(valByteArr, out float tmpSingle);
 
       if (res == 0)
       {
         if (!(valByteArr[3] == 0x7F && valByteArr[2] == 0x80 || valByteArr[3] == 0xFF && valByteArr[2] == 0x80) && Math.Abs(tmpSingle) < MS_VAL_ERR_BASE_POSITIVE)
         {
-          value = tmpSingle;
-          return value;
+          return tmpSingle;
         }
       }
 
@@ -57,9 +55,7 @@ namespace WebSensorParser.Verifiers
         valByteArr[0] = 255;
       }
 
-      value = MS_VAL_ERR_BASE - valByteArr[0];
-
-      return value;
+      return MS_VAL_ERR_BASE - valByteArr[0];
     }
 
     public static bool MsxBytesToFloat(byte[] valByteArr, out float value, out byte errorVal)

@@ -2,7 +2,7 @@ namespace WebSensorParser.Verifiers
 {
     public class TxxxxVerifier : TxHxNoCO2Verifier
     {
-        public void CheckAll(string passKey, string device, string alarms, string tempU, string timer,
+        public new void CheckAll(string passKey, string device, string alarms, string tempU, string timer,
             string compType, string pressureU, string temp, string relHum, string compQuant, string pressure)
         {
             base.CheckAll(passKey, device, alarms, tempU, timer, compType, pressureU, temp, relHum, compQuant, pressure);
